@@ -15,6 +15,10 @@ namespace CombatExtended
         }
     }
 
+    public class VerbPropertiesCE : VerbProperties
+    {
+    }
+
     public static class CE_StatDefOf
     {
         public static StatDef BodyPartSharpArmor = new StatDef { defName = "BodyPartSharpArmor" };

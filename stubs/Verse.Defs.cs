@@ -22,6 +22,12 @@ namespace Verse
         public Type thingClass = typeof(Thing);
         public List<string> weaponTags;
         public ApparelProperties apparel;
+        public List<VerbProperties> verbs;
+    }
+
+    public class VerbProperties
+    {
+        public ThingDef defaultProjectile;
     }
 
     public class ApparelProperties
