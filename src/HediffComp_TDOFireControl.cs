@@ -257,6 +257,18 @@ namespace Fenvero.TDO_Ordnance
             }
         }
 
+        /// <summary>
+        /// The command shown on the selected pawn, the only way a player reaches the menu.
+        /// </summary>
+        public override IEnumerable<Gizmo> CompGetGizmos()
+        {
+            yield return new Command_Action
+            {
+                defaultLabel = this.parent.def.label,
+                action = OpenFireControlMenu
+            };
+        }
+
         private void OpenFireControlMenu()
         {
             List<FloatMenuOption> list = new List<FloatMenuOption>();

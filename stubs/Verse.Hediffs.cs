@@ -28,6 +28,8 @@ namespace Verse
         public virtual void CompPostTick(ref float severityAdjustment)
         {
         }
+
+        public virtual IEnumerable<Gizmo> CompGetGizmos() => Enumerable.Empty<Gizmo>();
     }
 
     public class Hediff

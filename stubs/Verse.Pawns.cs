@@ -39,6 +39,12 @@ namespace Verse
 
         public bool Awake() => awake;
 
+        /// <summary>The commands shown when the pawn is selected, gathered from its hediffs' comps.</summary>
+        public IEnumerable<Gizmo> GetGizmos()
+        {
+            return health.hediffSet.hediffs.OfType<HediffWithComps>().SelectMany(h => h.comps).SelectMany(c => c.CompGetGizmos());
+        }
+
         public void Tick()
         {
             foreach (Hediff hediff in health.hediffSet.hediffs.ToList())

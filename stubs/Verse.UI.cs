@@ -52,6 +52,17 @@ namespace Verse
         }
     }
 
+    public abstract class Gizmo
+    {
+    }
+
+    /// <summary>Pressing the command runs its action.</summary>
+    public class Command_Action : Gizmo
+    {
+        public string defaultLabel;
+        public Action action;
+    }
+
     public class FloatMenu : Window
     {
         public List<FloatMenuOption> options;
