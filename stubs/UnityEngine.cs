@@ -18,8 +18,7 @@ namespace UnityEngine
 
     public struct Vector3
     {
-        public float x, y, z;
-        public static Vector3 zero => new Vector3();
+        public static Vector3 zero => default;
     }
 
     public static class Mathf

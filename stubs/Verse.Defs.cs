@@ -52,8 +52,6 @@ namespace Verse
     {
         private static readonly List<T> defs = new List<T>();
 
-        public static IEnumerable<T> AllDefs => defs;
-
         public static void Add(T def) => defs.Add(def);
 
         public static T GetNamed(string defName)
