@@ -17,6 +17,11 @@ static class World
         Part("Torso", 40, BodyPartDepth.Outside, true)
     };
 
+    /// <summary>Explicit, so that the mod is loaded before any helper runs, not at first field read.</summary>
+    static World()
+    {
+    }
+
     static string FindRoot(string dir) => File.Exists(Path.Combine(dir, "About", "About.xml")) ? dir : FindRoot(Path.GetDirectoryName(dir.TrimEnd('/')));
 
     static BodyPartRecord Part(string name, int hitPoints, BodyPartDepth depth, bool torso = false) => new()
