@@ -87,6 +87,9 @@ namespace Fenvero.TDO_Ordnance
         {
             base.CompPostMake();
             LoadDefs();
+            this.penetration = this.Props.defaultPenetration;
+            // A new comp starts in auto mode, so it carries the aim-time hediff from the start.
+            UpdateAimTimeHediff();
             this.nextAuraCheckTick = Find.TickManager.TicksGame + Props.auraCheckIntervalTicks;
         }
 

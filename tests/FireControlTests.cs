@@ -10,6 +10,7 @@ public class FireControlTests
         HediffComp_TDOFireControl comp = Shooter();
         Assert.Equal(100, comp.Props.maxPenetration);
         Assert.Equal(100, comp.GetEffectivePenetration(80f));
+        Assert.True(Has(comp.Pawn, "TDO_AimTimeDoubler"));
     }
 
     [Fact]

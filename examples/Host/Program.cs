@@ -39,7 +39,7 @@ shooter.equipment.Primary = rifle;
 Hediff fireControl = HediffMaker.MakeHediff(DefDatabase<HediffDef>.GetNamed("TDO_QuantumFireControl"), shooter);
 shooter.health.AddHediff(fireControl);
 var comp = fireControl.TryGetComp<HediffComp_TDOFireControl>();
-Console.WriteLine($"1. Shooter carries {fireControl.def.label}: penetration {comp.Penetration}, auto {comp.AutoMode}");
+Console.WriteLine($"1. Shooter carries {fireControl.def.label}: penetration {comp.Penetration}, auto {comp.AutoMode}, aim-time hediff {Has(shooter, "TDO_AimTimeDoubler")}");
 
 void Choose(int option)
 {
