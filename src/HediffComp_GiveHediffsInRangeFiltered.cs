@@ -101,12 +101,12 @@ namespace Fenvero.TDO_Ordnance
                     targetPawn.health.AddHediff(targetHediff);
                 }
 
-                HediffComp_Disappears hediffComp = targetHediff.TryGetComp<HediffComp_Disappears>();
+                HediffComp_Disappears disappearsComp = targetHediff.TryGetComp<HediffComp_Disappears>();
                 // Reset to 5 on every tick the pawn stays in range, so the hediff lapses about
                 // five ticks after its last refresh. A hediff without this comp is not removed by
                 // this code.
-                if (hediffComp != null)
-                    hediffComp.ticksToDisappear = 5;
+                if (disappearsComp != null)
+                    disappearsComp.ticksToDisappear = 5;
             }
         }
     }

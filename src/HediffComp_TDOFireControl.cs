@@ -58,7 +58,7 @@ namespace Fenvero.TDO_Ordnance
         private int maxPenetration;
         private HediffDef aimAuraSourceDef;
         private HediffDef aimTimeDoublerDef;
-        private HediffDef targetPenetrationDef;
+        private HediffDef fireControlDef;
 
         public HediffCompProperties_TDOFireControl Props => (HediffCompProperties_TDOFireControl)this.props;
         public int Penetration => this.penetration;
@@ -77,8 +77,8 @@ namespace Fenvero.TDO_Ordnance
             if (this.aimTimeDoublerDef == null)
                 this.aimTimeDoublerDef = DefDatabase<HediffDef>.GetNamed("TDO_AimTimeDoubler");
             
-            if (this.targetPenetrationDef == null)
-                this.targetPenetrationDef = DefDatabase<HediffDef>.GetNamed("TDO_QuantumFireControl");
+            if (this.fireControlDef == null)
+                this.fireControlDef = DefDatabase<HediffDef>.GetNamed("TDO_QuantumFireControl");
             
             this.maxPenetration = this.Props.maxPenetration;
         }
@@ -276,14 +276,14 @@ namespace Fenvero.TDO_Ordnance
         {
             List<FloatMenuOption> list = new List<FloatMenuOption>();
 
-            string label1 = "TDO.FireControl.SetPenetration".Translate(this.penetration);
-            list.Add(new FloatMenuOption(label1, delegate
+            string penetrationLabel = "TDO.FireControl.SetPenetration".Translate(this.penetration);
+            list.Add(new FloatMenuOption(penetrationLabel, delegate
             {
                 Find.WindowStack.Add(new Dialog_TDOPenetrationSlider(this));
             }));
 
-            string label2 = "TDO.FireControl.ToggleAutoMode".Translate(this.autoMode ? "TDO.FireControl.Auto".Translate() : "TDO.FireControl.Manual".Translate());
-            list.Add(new FloatMenuOption(label2, delegate
+            string modeLabel = "TDO.FireControl.ToggleAutoMode".Translate(this.autoMode ? "TDO.FireControl.Auto".Translate() : "TDO.FireControl.Manual".Translate());
+            list.Add(new FloatMenuOption(modeLabel, delegate
             {
                 // Clearing adjustUntilTick ends any running lock. The aim-time hediff is updated
                 // at once rather than on a later tick.
@@ -295,8 +295,8 @@ namespace Fenvero.TDO_Ordnance
                 Messages.Message(modeText, this.Pawn, MessageTypeDefOf.NeutralEvent);
             }));
 
-            string label3 = "TDO.FireControl.ToggleAura".Translate(this.auraEnabled ? "TDO.FireControl.Enabled".Translate() : "TDO.FireControl.Disabled".Translate());
-            list.Add(new FloatMenuOption(label3, delegate
+            string auraLabel = "TDO.FireControl.ToggleAura".Translate(this.auraEnabled ? "TDO.FireControl.Enabled".Translate() : "TDO.FireControl.Disabled".Translate());
+            list.Add(new FloatMenuOption(auraLabel, delegate
             {
                 this.auraEnabled = !this.auraEnabled;
                 // Applies the new aura state immediately instead of waiting for the next periodic
