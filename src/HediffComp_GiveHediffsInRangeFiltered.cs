@@ -42,7 +42,7 @@ namespace Fenvero.TDO_Ordnance
         {
             base.CompPostTick(ref severityAdjustment);
 
-            Pawn casterPawn = (Pawn)this.parent.pawn;
+            Pawn casterPawn = this.parent.pawn;
 
             if (!casterPawn.Awake() || casterPawn.health == null || casterPawn.health.InPainShock)
                 return;
@@ -86,8 +86,7 @@ namespace Fenvero.TDO_Ordnance
 
                 if (this.Props.requiredHediff != null)
                 {
-                    Hediff requiredHediffInstance = targetPawn.health.hediffSet.GetFirstHediffOfDef(this.Props.requiredHediff);
-                    if (requiredHediffInstance == null)
+                    if (targetPawn.health.hediffSet.GetFirstHediffOfDef(this.Props.requiredHediff) == null)
                         continue;
                 }
 

@@ -195,8 +195,7 @@ namespace Fenvero.TDO_Ordnance
                 // Auto targets 1.5 times the armour, capped. Armour 20 gives 30; armour 80 gives
                 // min(100, 120) = 100 with the default cap. The stored penetration is not read in
                 // this mode.
-                int calculated = Mathf.Min(maxPenetration, Mathf.RoundToInt(targetArmor * 1.5f));
-                return calculated;
+                return Mathf.Min(maxPenetration, Mathf.RoundToInt(targetArmor * 1.5f));
             }
 
             return this.penetration;

@@ -138,7 +138,7 @@ namespace Fenvero.TDO_Ordnance
         {
             // The pawn's own sharp armour plus the summed sharp rating of each worn item whose
             // body part groups include the torso.
-            float fleshArmor = pawn.GetStatValue(CE_StatDefOf.BodyPartSharpArmor, true, -1);
+            float fleshArmor = pawn.GetStatValue(CE_StatDefOf.BodyPartSharpArmor);
             
             float clothingArmor = 0f;
             if (pawn.apparel != null)
@@ -197,9 +197,7 @@ namespace Fenvero.TDO_Ordnance
                 }
             }
 
-            int finalDamageCount = Mathf.RoundToInt(damageCount) + 3;
-
-            return finalDamageCount;
+            return Mathf.RoundToInt(damageCount) + 3;
         }
 
         /// <summary>
@@ -213,14 +211,11 @@ namespace Fenvero.TDO_Ordnance
                 return 0f;
             if (pen < 1.5f * armor)
             {
-                float raw = (pen - armor) / 4f;
-                return Mathf.CeilToInt(raw);
+                return Mathf.CeilToInt((pen - armor) / 4f);
             }
             else
             {
-                float raw = (2.0f * armor - pen) / 4f;
-                int n = Mathf.CeilToInt(raw);
-                return Mathf.Max(1, n);
+                return Mathf.Max(1, Mathf.CeilToInt((2.0f * armor - pen) / 4f));
             }
         }
 
